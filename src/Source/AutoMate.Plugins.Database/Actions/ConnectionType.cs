@@ -1,0 +1,17 @@
+using AutoMate.Resources.Plugins.Database;
+using AutoMate.Utilities.UI.Attributes;
+
+namespace AutoMate.Plugins.Database.Actions
+{
+	public enum ConnectionType
+	{
+		[EnumMarkup(ResourceClass = typeof (R), Parameter = "database")]
+		Database,
+		[EnumMarkup(ResourceClass = typeof (R), Parameter = "connection_string", LabelResource = "CustomStringLabel")]
+		Custom,
+		[EnumMarkup(ResourceClass = typeof(R), Parameter = "file", LabelResource = "DataLinkFileStringLabel")]
+		File,
+		[EnumMarkup(ResourceClass = typeof (R), Parameter = "predefined")]
+		Predefined
+	}
+}
