@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using AutoMate.Utilities.UI;
 using AutoMate.Plugins.Attributes;
 using AutoMate.Plugins.Database.Binders.Database;
-using AutoMate.Plugins.Database.SQLDialogs;
 using AutoMate.Resources.Plugins.Database;
 using System.Data.Sql;
 
