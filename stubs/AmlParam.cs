@@ -11,7 +11,7 @@ namespace AutoMate.Plugins
     {
         private readonly XElement _element;
 
-        public AmlParam(string markup, string tag, string activityId)
+        internal AmlParam(string markup, string tag, string activityId)
         {
             _element = XElement.Parse(markup);
             _element.Name = tag.ToUpperInvariant();
