@@ -160,6 +160,14 @@ public class DatabaseTests : IDisposable
             + "<PARAMETER NAME=\"?\" DIRECTION=\"output\" DATATYPE=\"integer\" RESULTVARIABLE=\"out\" /></AMDATABASE>");
 
         Assert.Equal(42, Convert.ToInt32(_runtime.Variables["out"]));
+
+        _runtime.RunStep(Procedure.Replace("add_one(a integer, inout b integer)", "add_cent(a numeric, inout b numeric)").Replace("a + 1", "a + 0.01"));
+        foreach (string type in new[] { "currency", "float" })
+            _runtime.RunStep("<AMDATABASE ACTIVITY=\"stored_procedure\" PROCEDURE=\"add_cent\">"
+                + "<PARAMETER NAME=\"a\" VALUE=\"12345678.90\" DIRECTION=\"input\" DATATYPE=\"currency\" />"
+                + $"<PARAMETER NAME=\"?\" DIRECTION=\"output\" DATATYPE=\"{type}\" RESULTVARIABLE=\"{type}\" /></AMDATABASE>");
+        Assert.Equal(12345678.91m, Convert.ToDecimal(_runtime.Variables["currency"]));
+        Assert.Equal(12345678.91, Convert.ToDouble(_runtime.Variables["float"]));
     }
 
     [Fact]
@@ -176,6 +184,21 @@ public class DatabaseTests : IDisposable
         Assert.Equal("********", binder.CustomeString);
         Assert.DoesNotContain("automate", saved.Markup);
         Assert.IsType<DatabaseSession>(_runtime.Sessions["s2"]);
+    }
+
+    [Fact]
+    public void SaveDropsTheStoredProcedureParametersTheUserRemoved()
+    {
+        var context = new BinderContext(_action);
+        var binder = new StoredProcedureBinder();
+        AmlParam step = _action.CreateParam("<AMDATABASE ACTIVITY=\"stored_procedure\" PROCEDURE=\"p\"><PARAMETER NAME=\"a\" /></AMDATABASE>");
+        binder.Load(step, context);
+
+        binder.Parameters.Clear();
+        binder.Save(step, context);
+        binder.Load(step, context);
+
+        Assert.Empty(binder.Parameters);
     }
 
     [Theory]
@@ -211,7 +234,7 @@ public class DatabaseTests : IDisposable
         string upgraded = _action.UpgradeAML(legacy, 10, 5, 0);
         _runtime.RunStep(legacy, new Version(10, 5, 0));
 
-        Assert.StartsWith("<AMDATABASE PROCEDURE=\"add_one\" ACTIVITY=\"stored_procedure\"><PARAMETER NAME=\"a\" VALUE=\"%x%\" DIRECTION=\"input\"", upgraded);
+        Assert.StartsWith("<AMDATABASE SESSION=\"DatabaseSession1\" PROCEDURE=\"add_one\" ACTIVITY=\"stored_procedure\"><PARAMETER NAME=\"a\" VALUE=\"%x%\" DIRECTION=\"input\"", upgraded);
         Assert.DoesNotContain("NAMES", upgraded);
         Assert.Equal(2, Convert.ToInt32(_runtime.Variables["out"]));
     }
@@ -221,9 +244,12 @@ public class DatabaseTests : IDisposable
     {
         _runtime.RunStep(Open());
 
-        _runtime.RunStep("<AMSQLQUERY SQLQUERY=\"select 'old' as w\" RESULTDATASET=\"ds\" />", new Version(10, 0, 0));
+        const string legacy = "<AMSQLQUERY SQLQUERY=\"select 'old' as w\" RESULTDATASET=\"ds\" />";
+
+        _runtime.RunStep(legacy, new Version(10, 0, 0));
 
         Assert.Equal("old", Value("ds", "w"));
+        Assert.Contains("SESSION=\"DatabaseSession1\"", _action.UpgradeAML(legacy, 10, 0, 0));
     }
 
     [Theory]

@@ -538,9 +538,9 @@ namespace AutoMate.Plugins.Database.Binders.Database
                 p.Set(PTimeOutMeasure, TimeOutMeasure);
             }
            
+            p.RemoveObjects();
             if (Parameters.Count > 0)
             {
-                p.RemoveObjects();
                 p.AddObjects(Parameters);
             }
 

@@ -97,7 +97,7 @@ namespace AutoMate.Plugins.Database.Actions
             try
             {
                 StoredProcedureBinder scChange = new StoredProcedureBinder();
-                AmlParam param = CreateParam(strTagline);
+                AmlParam param = CreateParam(string.IsNullOrEmpty(strRet) ? strTagline : strRet);
                 scChange.Load(param, null);
                 scChange.Save(param, null);
                 param.Set("ACTIVITY", param.ActivityId);

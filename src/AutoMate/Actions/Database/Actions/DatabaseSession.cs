@@ -660,10 +660,10 @@ namespace AutoMate.Plugins.Database.Actions
                     ReturnType = OdbcType.Bit;
                     break;
                 case DataType.Float:
-                    ReturnType = OdbcType.Real;
+                    ReturnType = OdbcType.Double;
                     break;
                 case DataType.Currency:
-                    ReturnType = OdbcType.Real;
+                    ReturnType = OdbcType.Decimal;
                     break;
                 case DataType.Date:
                     ReturnType = OdbcType.Date;
