@@ -96,16 +96,16 @@ namespace AutoMate.Plugins.Database.Actions
             }
             catch (OleDbException e)
             {
-                throw new DatabaseSessionException(string.Format(Resources.Plugins.Database.R.ConnectionFailed, e.Errors[0].Message), DatabaseError.ConnectionFailed, e); ;
+                throw new DatabaseSessionException(string.Format(Resources.Plugins.Database.R.ConnectionFailed, e.Errors[0].Message), DatabaseError.ConnectionFailed, e);
 
             }
             catch (OdbcException e)
             {
-                throw new DatabaseSessionException(string.Format(Resources.Plugins.Database.R.ConnectionFailed, e.Errors[0].Message), DatabaseError.ConnectionFailed, e); ;
+                throw new DatabaseSessionException(string.Format(Resources.Plugins.Database.R.ConnectionFailed, e.Errors[0].Message), DatabaseError.ConnectionFailed, e);
             }
             catch (Exception e)
             {
-                throw new DatabaseSessionException(string.Format(Resources.Plugins.Database.R.ConnectionFailed, e.Message), DatabaseError.ConnectionFailed, e); ;
+                throw new DatabaseSessionException(string.Format(Resources.Plugins.Database.R.ConnectionFailed, e.Message), DatabaseError.ConnectionFailed, e);
             }
         }
         /// <summary>
@@ -349,7 +349,7 @@ namespace AutoMate.Plugins.Database.Actions
 
 
                 Cmd.CommandType = CommandType.StoredProcedure;
-                Cmd.CommandTimeout = TimeoutInSeconds(Convert.ToDouble(binder.TimeOutAfter), binder.TimeOutMeasure); ;
+                Cmd.CommandTimeout = TimeoutInSeconds(Convert.ToDouble(binder.TimeOutAfter), binder.TimeOutMeasure);
                 foreach (Plugins.Database.Binders.Database.Parameter binderparam in binder.Parameters)
                 {
                     DbParameter Param = null;

@@ -141,8 +141,7 @@ namespace AutoMate.Plugins.Database.Binders.Database
                                 IsProtected = true;
                                 string con = context.Decrypt(CustomeString1, "please provide a connection string");
                                 CustomeCorrectString = con; //for save action , editor text box summary correct connection string here
-                                string elespec = new string('*', 8);//for display
-                                CustomeString = elespec;
+                                CustomeString = new string('*', 8);//for display
                             }
                             else
                             {
@@ -216,8 +215,7 @@ namespace AutoMate.Plugins.Database.Binders.Database
             {
                 if (!string.IsNullOrEmpty(BuildConnectionString))
                 {
-                    string connectionString = BuildConnectionString;
-                    string encString = context.Encrypt(connectionString, "the database connection is invalid");
+                    string encString = context.Encrypt(BuildConnectionString, "the database connection is invalid");
                     encString = "0" + encString;
                     p.Set(PConnection, encString);
                 }
